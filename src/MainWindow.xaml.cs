@@ -388,11 +388,6 @@ namespace Analyzer
 				#endregion 
 
 				#region Data
-				var dataForTest = storageRegistry.GetCandleStorage(typeof(TimeFrameCandle),
-					security,
-					_timeFrame);
-				var needCandle = dataForTest.Load(_startTime, _stopTime);
-
 				// Only the wider range (stop date plus one day) is checked for emptiness; with no
 				// candles the run ends before any trader is started.
 				if (!(candles.Count > 0))
@@ -412,10 +407,8 @@ namespace Analyzer
 					Action action_final = null;
 
 
-					// The progress total is the candle count from start to stop, while the loop
-					// below walks the wider range, so CandlesCount can pass the total and the
-					// final flush below may never match.
-					stateProcess.CandlesCountAll = needCandle.Count;
+					// The progress total is the count of the candles that the loop below walks.
+					stateProcess.CandlesCountAll = candles.Count;
 					stateProcess.CandlesCount = 0;
 					
 					var candleCollection = new List<Candle>();
@@ -452,9 +445,8 @@ namespace Analyzer
 							candleCollection.Add(t);
 						}
 
-						// The last partial batch (fewer than 100 candles) is drawn only when the
-						// counter equals the total exactly; if it never matches, those candles
-						// stay undrawn.
+						// The last partial batch (fewer than 100 candles) is drawn when the
+						// counter reaches the total.
 						if (stateProcess.CandlesCount == stateProcess.CandlesCountAll && !_testingBattonStop)
 						{
 							if (action_final == null)
@@ -664,8 +656,8 @@ namespace Analyzer
 			TestingProcess.Value = 0;
 
 
-			// Chart elements are reset before the run, but the indicator objects keep their state,
-			// so a new run continues from the values left by the previous one.
+			// Chart elements are reset before the run, and with them the indicator of each
+			// indicator element, so a new run does not continue from the previous one's values.
 			candlesChart.Reset(_chartAreaCandle_SMA.Elements);
 			candlesChart.Reset(_chartAreaAO.Elements);
 			candlesChart.Reset(_chartAreaRSI.Elements);

@@ -1,0 +1,8 @@
+namespace Analyzer
+{
+	using System.Windows;
+
+	public partial class App : Application
+	{
+	}
+}
