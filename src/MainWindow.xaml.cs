@@ -388,7 +388,7 @@ namespace Analyzer
 				#endregion 
 
 				#region Data
-				// Only the wider range (stop date plus one day) is checked for emptiness; with no
+				// The range up to the stop date plus one day is checked for emptiness; with no
 				// candles the run ends before any trader is started.
 				if (!(candles.Count > 0))
 				{
