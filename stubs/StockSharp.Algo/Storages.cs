@@ -47,7 +47,6 @@ namespace StockSharp.Algo.Storages
 				return new List<Candle>();
 
 			return File.ReadLines(_fileName)
-				.Where(line => line.Trim().Length > 0)
 				.Select(line =>
 				{
 					var parts = line.Split(';');
