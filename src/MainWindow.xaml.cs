@@ -395,6 +395,7 @@ namespace Analyzer
 					this.GuiSync(() => {
 						MessageBox.Show(this, "Нет свечек");
 					});
+					trader.Dispose();
 					return;
 
 				}
@@ -462,7 +463,11 @@ namespace Analyzer
 							this.GuiSync(action_final);
 						}
 
-						if (_testingBattonStop) return;
+						if (_testingBattonStop)
+						{
+							trader.Dispose();
+							return;
+						}
 						// The same StateProc instance is reported every time; ProgressChanged
 						// reads it on the UI thread while this loop may already have moved the
 						// counter on.
@@ -474,7 +479,10 @@ namespace Analyzer
 				// With strategy turned off, the method returns here, so no trader is added to the
 				// basket and no emulation starts.
 				if (_NoStrategy)
+				{
+					trader.Dispose();
 					return;
+				}
 
 				// The first value of the period triple becomes the long SMA and the second the
 				// short one; with (34, 5) this matches the "Дл.34 Кр.5" curve label.
