@@ -340,7 +340,7 @@ namespace Analyzer
 			((LocalMarketDataDrive)storageRegistry.DefaultDrive).UseAlphabeticPath = true;
 
 
-			var BasketTrader = new BasketTrader
+			var basketTrader = new BasketTrader
 			{
 				SupportTradesUnique = false
 			};
@@ -621,7 +621,7 @@ namespace Analyzer
 				#endregion
 
 
-				BasketTrader.InnerTraders.Add(trader);
+				basketTrader.InnerTraders.Add(trader);
 
 			}
 
@@ -630,9 +630,9 @@ namespace Analyzer
 
 			// Start is called for every emulator in the basket; with a single period triple there
 			// is exactly one.
-			foreach (var optimizer in BasketTrader.InnerTraders.OfType<IEmulationTrader>())
+			foreach (var emulationTrader in basketTrader.InnerTraders.OfType<IEmulationTrader>())
 			{
-				optimizer.Start(_startTime, _stopTime);
+				emulationTrader.Start(_startTime, _stopTime);
 				if (_testingBattonStop) return;
 			}
 		}
