@@ -145,12 +145,12 @@ namespace Analyzer
 
 			#region IAO
 
-			SimpleMovingAverage first = new SimpleMovingAverage()
+			SimpleMovingAverage longSma = new SimpleMovingAverage()
 			{
 				Length = 34
 			};
 
-			SimpleMovingAverage second = new SimpleMovingAverage()
+			SimpleMovingAverage shortSma = new SimpleMovingAverage()
 			{
 				Length = 5
 			};
@@ -159,7 +159,7 @@ namespace Analyzer
 			{
 				Title = "AO",
 				Color = Colors.Indigo,
-				Indicator = new AwesomeOscillator(first, second)
+				Indicator = new AwesomeOscillator(longSma, shortSma)
 				{
 					Name = "AO"
 				},
@@ -184,11 +184,11 @@ namespace Analyzer
 
 			#region ATR
 
-			TrueRange atr1 = new TrueRange()
+			TrueRange trueRange = new TrueRange()
 			{
 				Name = "TR"
 			};
-			SimpleMovingAverage atr2 = new SimpleMovingAverage()
+			SimpleMovingAverage atrSma = new SimpleMovingAverage()
 			{
 				Length = 14,
 			};
@@ -197,7 +197,7 @@ namespace Analyzer
 			{
 				Title = "ATR",
 				Color = Colors.Blue,
-				Indicator = new AverageTrueRange(atr2, atr1)
+				Indicator = new AverageTrueRange(atrSma, trueRange)
 				{
 					Name = "ATR"
 				},
