@@ -280,27 +280,27 @@ namespace Analyzer
 				var valueSMA = _SMA
 					.Indicator
 					.Process(new DecimalIndicatorValue(candle.ClosePrice) { IsFinal = candle.State == CandleStates.Finished });
-				var ValueSMA = new ChartIndicatorValue(_SMA.Indicator, valueSMA);
+				var chartValueSMA = new ChartIndicatorValue(_SMA.Indicator, valueSMA);
 
 				var valueAO = _AO
 					.Indicator
 					.Process(new CandleIndicatorValue(candle) { IsFinal = true });
-				var ValueAO = new ChartIndicatorValue(_AO.Indicator, valueAO);
+				var chartValueAO = new ChartIndicatorValue(_AO.Indicator, valueAO);
 
 				var valueRSI = _RSI
 					.Indicator
 					.Process(new CandleIndicatorValue(candle) { IsFinal = true });
-				var ValueRSI = new ChartIndicatorValue(_RSI.Indicator, valueRSI);
+				var chartValueRSI = new ChartIndicatorValue(_RSI.Indicator, valueRSI);
 
 				var valueATR = _ATR
 					.Indicator
 					.Process(new CandleIndicatorValue(candle) { IsFinal = true });
-				var ValueATR = new ChartIndicatorValue(_ATR.Indicator, valueATR);
+				var chartValueATR = new ChartIndicatorValue(_ATR.Indicator, valueATR);
 
 				var valueVolume = _Volume
 					.Indicator
 					.Process(new CandleIndicatorValue(candle) { IsFinal = true });
-				var ValueVolume = new ChartIndicatorValue(_Volume.Indicator, valueVolume);
+				var chartValueVolume = new ChartIndicatorValue(_Volume.Indicator, valueVolume);
 
 
 				this.GuiAsync(() => candlesChart.ProcessValues(
@@ -308,11 +308,11 @@ namespace Analyzer
 					new Dictionary<IChartElement, object>
 						{
 							{ chartElement, candle },
-							{ _SMA, ValueSMA },
-							{ _AO, ValueAO },
-							{ _RSI, ValueRSI },
-							{ _ATR, ValueATR },
-							{ _Volume, ValueVolume }
+							{ _SMA, chartValueSMA },
+							{ _AO, chartValueAO },
+							{ _RSI, chartValueRSI },
+							{ _ATR, chartValueATR },
+							{ _Volume, chartValueVolume }
 						}));
 			}
 		}
