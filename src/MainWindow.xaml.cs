@@ -390,7 +390,7 @@ namespace Analyzer
 				#region Data
 				// The range up to the stop date plus one day is checked for emptiness; with no
 				// candles the run ends before any trader is started.
-				if (!(candles.Count > 0))
+				if (candles.Count == 0)
 				{
 					this.GuiSync(() => {
 						MessageBox.Show(this, "Нет свечек");
@@ -594,10 +594,10 @@ namespace Analyzer
 										TestingProcess.Value = TestingProcess.Maximum;
 										MessageBox.Show("Закончено за " + (DateTime.Now - _startEmulationTime));
 									}
-									if (!trader.IsFinished & !_testingBattonStop)
+									if (!trader.IsFinished && !_testingBattonStop)
 										MessageBox.Show("Отменено стратегией");
 
-									if (!trader.IsFinished & _testingBattonStop)
+									if (!trader.IsFinished && _testingBattonStop)
 										MessageBox.Show("Отменено пользователем");
 
 									strategy.Stop();
