@@ -18,7 +18,7 @@ namespace HistoryTestingParallel
 		private readonly SimpleMovingAverage _shortSma;
 
 		// null, пока обе SMA не сформированы
-		private bool? _isShortLessThenLong;
+		private bool? _isShortLessThanLong;
 
 		public SmaStrategy(CandleSeries series, SimpleMovingAverage longSma, SimpleMovingAverage shortSma)
 		{
@@ -50,21 +50,21 @@ namespace HistoryTestingParallel
 			if (!_longSma.IsFormed || !_shortSma.IsFormed)
 				return;
 
-			var isShortLessThenLong = shortValue < longValue;
+			var isShortLessThanLong = shortValue < longValue;
 
-			if (_isShortLessThenLong != null && _isShortLessThenLong != isShortLessThenLong)
+			if (_isShortLessThanLong != null && _isShortLessThanLong != isShortLessThanLong)
 			{
 				// короткая ниже длинной: продаём, выше: покупаем; объём закрывает позицию и открывает новую
 				RegisterOrder(new Order
 				{
-					Direction = isShortLessThenLong ? OrderDirections.Sell : OrderDirections.Buy,
+					Direction = isShortLessThanLong ? OrderDirections.Sell : OrderDirections.Buy,
 					Volume = Volume + Math.Abs(Position),
 					Security = Security,
 					Portfolio = Portfolio
 				});
 			}
 
-			_isShortLessThenLong = isShortLessThenLong;
+			_isShortLessThanLong = isShortLessThanLong;
 		}
 	}
 }
